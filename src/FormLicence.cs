@@ -193,7 +193,7 @@ namespace ISE
 			this.treeViewFolders.Indent = 15;
 			this.treeViewFolders.Location = new System.Drawing.Point(0, 0);
 			this.treeViewFolders.Name = "treeViewFolders";
-			this.treeViewFolders.PathSeparator = "\\";
+			this.treeViewFolders.PathSeparator = System.IO.Path.DirectorySeparatorChar.ToString();
 			this.treeViewFolders.Size = new System.Drawing.Size(240, 154);
 			this.treeViewFolders.TabIndex = 23;
 			this.treeViewFolders.AfterSelect += new System.Windows.Forms.TreeViewEventHandler(this.treeViewFolders_AfterSelect);
@@ -322,9 +322,9 @@ namespace ISE
 			try
 			{
 				LoadRegistryValues();
-				DirectoryInfo StartPath = new DirectoryInfo(@"\");
+				DirectoryInfo StartPath = new DirectoryInfo(Environment.CurrentDirectory);
 				TreeNode tnsrc = new TreeNode();
-				tnsrc.Text = "";
+				tnsrc.Text = StartPath.FullName;
 				FormLicence_AddNodetoTreeNode(tnsrc, StartPath);
 				treeViewFolders.Nodes.Add(tnsrc);
 				treeViewFolders.Nodes[0].Expand();
