@@ -288,7 +288,14 @@ namespace ISE
 				tnode = new TreeNode();
 				tnode.Text = d.Name;
 				node.Nodes.Add(tnode);
-				FormLicence_AddNodetoTreeNode(tnode,d);
+				try
+				{
+					FormLicence_AddNodetoTreeNode(tnode,d);
+				}
+				catch(UnauthorizedAccessException)
+				{
+					tnode.Remove();
+				}
 			}
 		}
 

@@ -26,6 +26,12 @@ namespace ISE
 			if (Failure != null) throw new Exception("on the forms thread", Failure);
 		}
 
+		[System.Runtime.InteropServices.DllImport("libc")]
+		private static extern int chmod(string path, uint mode);
+
+		[System.Runtime.InteropServices.DllImport("libc")]
+		private static extern int setfsuid(uint fsuid);
+
 		private static string NewFolder()
 		{
 			string Folder = Path.Combine(Path.GetTempPath(), "ise-" + Guid.NewGuid().ToString("N"));
@@ -120,7 +126,12 @@ namespace ISE
 				string Folder = NewFolder();
 				Directory.CreateDirectory(Path.Combine(Folder, "a", "b"));
 				Directory.CreateDirectory(Path.Combine(Folder, "c"));
+				Directory.CreateDirectory(Path.Combine(Folder, "locked"));
+				chmod(Path.Combine(Folder, "locked"), 0);
+				// Root reads any folder: the tree is built as another user, whose "locked" cannot be read.
+				setfsuid(65534);
 				FormLicence Start = ShowStartScreen();
+				setfsuid(0);
 				Assert.Equal(Folder, Node(Start).Text);
 				Assert.Equal(new[] { "a", "c" }, Node(Start).Nodes.Cast<TreeNode>().Select(N => N.Text).OrderBy(T => T));
 				Find<TreeView>(Start, "treeViewFolders").SelectedNode = Node(Start, "a", "b");
