@@ -155,7 +155,7 @@ namespace ISE
 			this.buttonExit.Size = new System.Drawing.Size(64, 22);
 			this.buttonExit.TabIndex = 1;
 			this.buttonExit.Text = "Exit";
-			this.buttonExit.Click += new System.EventHandler(this.buttonCancel_Click);
+			this.buttonExit.Click += new System.EventHandler(this.buttonExit_Click);
 			// 
 			// panelFormLicenceMiddle
 			// 
@@ -230,7 +230,7 @@ namespace ISE
 			IconScanMessage(textBoxPath.Text);
 		}
 
-		private void buttonCancel_Click(object sender, System.EventArgs e)
+		private void buttonExit_Click(object sender, System.EventArgs e)
 		{
 			Application.Exit();
 		}
