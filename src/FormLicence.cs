@@ -25,7 +25,7 @@ namespace ISE
 		private System.Windows.Forms.TreeView treeViewFolders;
 		public System.Windows.Forms.Label labelMessage;
 		private System.Windows.Forms.Label labelPath;
-		private System.Windows.Forms.Label labelLicence;
+		private System.Windows.Forms.Label labelVersion;
 		public string RegistryPath;
 
 		public FormLicence(MainForm MotherForm)
@@ -53,7 +53,7 @@ namespace ISE
 			this.labelPath = new System.Windows.Forms.Label();
 			this.pictureBoxLogo = new System.Windows.Forms.PictureBox();
 			this.labelApplicationName = new System.Windows.Forms.Label();
-			this.labelLicence = new System.Windows.Forms.Label();
+			this.labelVersion = new System.Windows.Forms.Label();
 			this.labelMailTo = new System.Windows.Forms.Label();
 			this.labelCopyright = new System.Windows.Forms.Label();
 			this.panelFormLicenceButtons = new System.Windows.Forms.Panel();
@@ -74,7 +74,7 @@ namespace ISE
 																							   this.labelPath,
 																							   this.pictureBoxLogo,
 																							   this.labelApplicationName,
-																							   this.labelLicence,
+																							   this.labelVersion,
 																							   this.labelMailTo,
 																							   this.labelCopyright});
 			this.panelFormlicenceTop.Dock = System.Windows.Forms.DockStyle.Top;
@@ -105,13 +105,13 @@ namespace ISE
 			this.labelApplicationName.Size = new System.Drawing.Size(208, 22);
 			this.labelApplicationName.Text = "Icon Syntax Editor";
 			// 
-			// labelLicence
+			// labelVersion
 			// 
-			this.labelLicence.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
-			this.labelLicence.Location = new System.Drawing.Point(0, 76);
-			this.labelLicence.Name = "labelLicence";
-			this.labelLicence.Size = new System.Drawing.Size(208, 12);
-			this.labelLicence.Text = "Version 2.0.2";
+			this.labelVersion.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
+			this.labelVersion.Location = new System.Drawing.Point(0, 76);
+			this.labelVersion.Name = "labelVersion";
+			this.labelVersion.Size = new System.Drawing.Size(208, 12);
+			this.labelVersion.Text = "Version 2.0.2";
 			// 
 			// labelMailTo
 			// 
