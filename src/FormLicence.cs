@@ -350,11 +350,11 @@ namespace ISE
 		
 		private void TreeViewFoldersSearch(TreeNode TreeViewFoldersNode,string Path)
 		{
-			long i,t;
+			int i,t;
 			t = TreeViewFoldersNode.GetNodeCount(false);
 			for(i=0;i<t;i++)
 			{
-				TreeViewFoldersSearch((TreeNode)TreeViewFoldersNode.Nodes[(int)i],Path);
+				TreeViewFoldersSearch(TreeViewFoldersNode.Nodes[i],Path);
 			}
 			if(TreeViewFoldersNode.FullPath == Path)
 			{
